@@ -399,11 +399,12 @@ public class InRoomScript : MonoBehaviour
             PlayerReady[sessionid] = true;
             RemoteAvatarMapping[sessionid].Find("Status").GetComponent<Image>().color = ReadyColor;
             // The game starts once the ready count equals capacity; entries are keyed by session,
-            // so a repeated confirm is not counted twice.
+            // so a repeated confirm is not counted twice, and a withdrawn one is removed below.
             if (PlayerReady.Count == remote.GetCurrentRoom().Capacity)
             {
                 StartGame();
             }
         }
+        else PlayerReady.Remove(sessionid);//撤销准备的玩家不再计入
     }
 }
