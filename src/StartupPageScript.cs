@@ -16,7 +16,7 @@ public class StartupPageScript : MonoBehaviour
 
     private RemoteAdapterPUN remote;
 
-    void Start()
+    private void Awake()
     {
         ChangeName.OnSaveNewName += OnSaveNewName;
         EnterRoom.OnJoinRoom += OnJoinRoom;
