@@ -299,6 +299,7 @@ namespace UnityEngine
                 progress = Math.Min(0.9f, progress + 0.3f);
             else if (allowSceneActivation)
             {
+                SceneManager.operations.Remove(this);
                 activate?.Invoke();
                 progress = 1;
                 isDone = true;
@@ -378,10 +379,8 @@ namespace UnityEngine
             foreach (var m in live) if (Live(m) && m.started) m.Call("Update");
             Coroutine.Tick();
             foreach (var op in SceneManager.operations.ToArray())
-            {
-                op.Tick();
-                if (op.isDone) SceneManager.operations.Remove(op);
-            }
+                try { op.Tick(); }
+                catch (Exception e) { Debug.Log(e); }
         }
     }
 }
