@@ -1,5 +1,5 @@
 // The start: plays Unity's part. Loads Startup, then runs one command a line from standard input:
-// click PATH, key KEY, wait SECONDS, show, peer NAME create ROOMID SEATS | join ROOMID | ready | load PERCENT | leave.
+// click PATH, key KEY, wait SECONDS, show, peer NAME create ROOMID SEATS | join ROOMID | ready | load PERCENT | leave | drop.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -118,6 +118,8 @@ public static class Program
                 Send(c, RemoteAdapterPUN.ConfirmEventCode, false);
                 c.OpLeaveRoom();
                 break;
+            //掉线：不撤销准备就离开
+            case "drop": c.Disconnect(); break;
         }
         UnityHost.Frame(FrameTime);
     }

@@ -151,6 +151,9 @@ public class InRoomScript : MonoBehaviour
     //进入窗口
     private void OnEnable()
     {
+        //新房间不沿用上一个房间的准备
+        PlayerReady.Clear();
+        Buttons.transform.GetChild(0).GetComponentInChildren<Text>().text = "准备";
         if (RoomUIDataReady)//窗口非首次进入
             ResetRoomStatus();
         // Every activation, including the first, restarts the 60-second reserve timer.
@@ -170,6 +173,8 @@ public class InRoomScript : MonoBehaviour
             Buttons.transform.GetChild(i).GetComponent<Button>().interactable = false;
         }
         StartCoroutine(LoadMainGame());
+        //停止预留计时，加载中不再超时退出；协程和事件照常
+        enabled = false;
     }
 
     /// <summary>
@@ -377,6 +382,7 @@ public class InRoomScript : MonoBehaviour
             btn.GetComponentInChildren<Text>().text = "准备";
             RemoteAvatarMapping[GameGlobal.LocalPlayer.SessionID].Find("Status").GetComponent<Image>().color = NotReadyColor;
             RemoteAvatarMapping.Remove(sessionid);
+            PlayerReady.Remove(sessionid);//离开的玩家不再计入准备
         }
         else//本地玩家退出
         {

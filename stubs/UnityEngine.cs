@@ -205,6 +205,7 @@ namespace UnityEngine
     public class MonoBehaviour : Component
     {
         internal bool awoken, started;
+        public bool enabled = true;//false: no Update; coroutines and events go on, as in Unity
 
         internal void Enable()
         {
@@ -376,7 +377,7 @@ namespace UnityEngine
                     m.started = true;
                     m.Call("Start");
                 }
-            foreach (var m in live) if (Live(m) && m.started) m.Call("Update");
+            foreach (var m in live) if (Live(m) && m.started && m.enabled) m.Call("Update");
             Coroutine.Tick();
             foreach (var op in SceneManager.operations.ToArray())
                 try { op.Tick(); }

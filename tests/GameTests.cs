@@ -122,7 +122,7 @@ public class GameTests
     }
 
     [Fact]
-    public void RoomLeavesByHandAndAfterSixtySeconds()
+    public void RoomLeavesByHandAndAfterSixtySecondsButNotWhileTheGameLoads()
     {
         JoinRoom("Qian", "200002");
         Run("click StartupPage/InRoom/Buttons/Leave");
@@ -136,6 +136,11 @@ public class GameTests
         Assert.False(Shown("StartupPage/InRoom"));
         Assert.Equal("匹配超时", TextAt("StartupPage/GlobalTip/Text"));
         Assert.Null(PhotonNetwork.CurrentRoom);
+        // Readied late in the 60 s, with a peer slow to load.
+        Run("click StartupPage/EnterRoomButton");
+        Type("200002");
+        Run("click StartupPage/EnterRoom/Join", "wait 55", "peer Qian ready", "click StartupPage/InRoom/Buttons/Ready", "wait 8", "peer Qian load 90", "wait 3");
+        Assert.True(SceneManager.GetSceneByName("Startup") == null);
     }
 
     [Fact]
@@ -144,6 +149,12 @@ public class GameTests
         JoinRoom("Sun", "200003");
         Run("peer Sun ready", "peer Sun leave", "peer Zhou join 200003", "click StartupPage/InRoom/Buttons/Ready", "wait 5");
         Assert.True(Shown("StartupPage/InRoom/Buttons"));
+        Assert.True(SceneManager.GetSceneByName("MainGame") == null);
+        // A ready player who drops out without withdrawing.
+        Run("click StartupPage/InRoom/Buttons/Leave");
+        JoinRoom("Wu", "200004");
+        Assert.Equal("准备", TextAt("StartupPage/InRoom/Buttons/Ready/Text"));
+        Run("peer Wu ready", "peer Wu drop", "peer Zheng join 200004", "click StartupPage/InRoom/Buttons/Ready", "wait 5");
         Assert.True(SceneManager.GetSceneByName("MainGame") == null);
     }
 
