@@ -150,7 +150,7 @@ public class GameTests
         Run("peer Sun ready", "peer Sun leave", "peer Zhou join 200003", "click StartupPage/InRoom/Buttons/Ready", "wait 5");
         Assert.True(Shown("StartupPage/InRoom/Buttons"));
         Assert.True(SceneManager.GetSceneByName("MainGame") == null);
-        // A ready player who drops out without withdrawing.
+        // Rejoining after a ready in an earlier room; then a ready player who drops out without withdrawing.
         Run("click StartupPage/InRoom/Buttons/Leave");
         JoinRoom("Wu", "200004");
         Assert.Equal("准备", TextAt("StartupPage/InRoom/Buttons/Ready/Text"));
