@@ -57,10 +57,10 @@ public class InventoryScript : MonoBehaviour
         // Creates a new icon per tool on every call, so calling it twice duplicates the icons.
         for (int i = 0; i < ts.Length; i++)
         {//初始化生成并刷新每个可用道具图标
-            var tagscript = Instantiate(ToolItemPref, ToolContainer).GetComponent<InventoryItemScript>();
-            tagscript.SetValue(ts[i], tc[i]);
-            tagscript.SRR = ResRef;
-            tagscript.ClickHandler += Itemscript_ClickHandler;
+            var itemscript = Instantiate(ToolItemPref, ToolContainer).GetComponent<InventoryItemScript>();
+            itemscript.SetValue(ts[i], tc[i]);
+            itemscript.SRR = ResRef;
+            itemscript.ClickHandler += Itemscript_ClickHandler;
         }
     }
 
@@ -92,7 +92,7 @@ public class InventoryScript : MonoBehaviour
         }
         // The use option depends on whether any of that tool remains.
         ToolInfoUI.SetValue(type, tc[idx] > 0);
-        ToolInfoUI.gameObject.SetActive((true));
+        ToolInfoUI.gameObject.SetActive(true);
     }
 
     /// <summary>
@@ -102,7 +102,7 @@ public class InventoryScript : MonoBehaviour
     private void OnUseTool(int type)
     {
         GL.UseTool(type);
-        ToolInfoUI.gameObject.SetActive((false));
+        ToolInfoUI.gameObject.SetActive(false);
         // Resets so the next click on any tool opens the window again.
         lasttype = -1;
     }
