@@ -127,7 +127,7 @@ public class InRoomScript : MonoBehaviour
             // starts at 0, so that tip is DisplayTips[1] when two exist.
             if (TipRefreshTimeLeft < 0 && DisplayTips.Count > 0)
             {
-                CurrentDisplayIdx = (++CurrentDisplayIdx) % DisplayTips.Count;
+                CurrentDisplayIdx = (CurrentDisplayIdx + 1) % DisplayTips.Count;
                 Tip.text = DisplayTips[CurrentDisplayIdx];
                 TipRefreshTimeLeft = TipRefreshTime;
             }
@@ -243,7 +243,7 @@ public class InRoomScript : MonoBehaviour
 
                 //卸载主菜单
                 loading = UnityEngine.SceneManagement.SceneManager.UnloadSceneAsync(UnityEngine.SceneManagement.SceneManager.GetSceneByName("Startup"));
-                loading.completed += ((e) =>
+                loading.completed += e =>
                 {
                     //恢复消息队列处理
                     PhotonNetwork.IsMessageQueueRunning = true;
@@ -252,7 +252,7 @@ public class InRoomScript : MonoBehaviour
                     GameObject.Find("GameLogic").GetComponent<GameLogic>().RemoteAdapterInstance = remote;
                     //销毁完毕，直接报100%
                     remote.ReportLoading(100);
-                });
+                };
                 UnityEngine.SceneManagement.SceneManager.SetActiveScene(UnityEngine.SceneManagement.SceneManager.GetSceneByName("MainGame"));
                 break;
             }
@@ -269,7 +269,7 @@ public class InRoomScript : MonoBehaviour
         var btntxt = Buttons.transform.GetChild(0).GetComponent<Button>().GetComponentInChildren<Text>();
         btntxt.text = "已准备";
         // Ready is sent once; the button stays disabled until a player leaves or the room resets.
-        btntxt.gameObject.transform.parent.GetComponent<Button>().interactable = false;
+        btntxt.transform.parent.GetComponent<Button>().interactable = false;
     }
 
     /// <summary>
@@ -295,15 +295,13 @@ public class InRoomScript : MonoBehaviour
     /// </summary>
     public void ResetRoomStatus()
     {
-        int idx;
-        RemoteAdapter.Room r;
         for (int i = 0; i < PlayerAvatarContainer.childCount; i++)
         {
             PlayerAvatarContainer.GetChild(i).gameObject.SetActive(false);
         }
-        idx = 0;
+        int idx = 0;
         RemoteAvatarMapping.Clear();
-        r = remote.GetCurrentRoom();
+        var r = remote.GetCurrentRoom();
         foreach (var item in r.Players)
         {
             // Assumes no more players than avatar slots in PlayerAvatarContainer; slots are filled
@@ -322,7 +320,7 @@ public class InRoomScript : MonoBehaviour
             if (PlayerReady.ContainsKey(item.Value.SessionID))
                 status.color = ReadyColor;
             else status.color = NotReadyColor;
-            tr.transform.Find("PlayerName").GetComponent<Text>().text = item.Value.PlayerName;
+            tr.Find("PlayerName").GetComponent<Text>().text = item.Value.PlayerName;
         }
 
         //人满才可准备
