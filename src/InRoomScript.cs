@@ -94,12 +94,11 @@ public class InRoomScript : MonoBehaviour
     {
         if (RemoteAvatarMapping.ContainsKey(sessionid))
         {
-            var ava = RemoteAvatarMapping[sessionid];
             // Players is keyed by session id, the same key as RemoteAvatarMapping.
             var player = remote.GetCurrentRoom().Players[sessionid];
 
             //名称对应加载进度
-            ava.Find("PlayerName").GetComponent<Text>().text = string.Format("{0}({1}%)", player.PlayerName, percentage);
+            RemoteAvatarMapping[sessionid].Find("PlayerName").GetComponent<Text>().text = string.Format("{0}({1}%)", player.PlayerName, percentage);
             //将他人进度跟踪，90%到100%这10%进度是切场景时已经没有全场共享的进度播报可用
             if (percentage >= 90 && !LoadedPlayerMap.ContainsKey(sessionid))
             {

@@ -80,8 +80,7 @@ public class LocalGameScript : MonoBehaviour
         GameGlobal.PlayerCount = IsSmall ? 2 : 4;
 
         //模拟登录
-        var local = GameGlobal.LocalPlayer;
-        remote.Login(local.SessionID);
+        remote.Login(GameGlobal.LocalPlayer.SessionID);
 
         //模拟创建房间
         remote.CreateRoom(GameGlobal.PlayerCount);
