@@ -35,9 +35,9 @@ public class ChangeNameScript : MonoBehaviour
         {
             // Copy the loop counter so each listener captures its own index; capturing i directly
             // would make every button pass 43.
-            var temp = i;
+            var index = i;
             var g = Instantiate(WordButtonPref, WordContainer);
-            g.GetComponent<Button>().onClick.AddListener(() => OnInputWord(temp));
+            g.GetComponent<Button>().onClick.AddListener(() => OnInputWord(index));
         }
         // Runs after the buttons exist, since it sizes the word table from
         // WordContainer.childCount.
